@@ -35,12 +35,17 @@ public class ProgramTests : IDisposable
         return ProgramType.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
     }
 
+    static FieldInfo Field(string name)
+    {
+        return ProgramType.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+    }
+
     static void Reset(string rutaDelScenery)
     {
-        foreach (string name in new[] { "sc", "scw", "scf" }) ProgramType.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        foreach (string name in new[] { "LayerTmp", "Layer" }) ProgramType.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
-        foreach (string name in new[] { "AreaTmp", "Area" }) ProgramType.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
-        ProgramType.GetField("RutaDelScenery", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, rutaDelScenery);
+        foreach (string name in new[] { "sc", "scw", "scf" }) Field(name).SetValue(null, null);
+        foreach (string name in new[] { "LayerTmp", "Layer" }) Field(name).SetValue(null, 0);
+        foreach (string name in new[] { "AreaTmp", "Area" }) Field(name).SetValue(null, "");
+        Field("RutaDelScenery").SetValue(null, rutaDelScenery);
     }
 
     // One run of the program: "install NAME", "install NAME noini" or "uninstall" from the scenery folder.
@@ -87,7 +92,7 @@ public class ProgramTests : IDisposable
         Assert.Contains("*       Scenery Installer - Sample Author CC 2011       *", text);
         Assert.Contains("Operating System: Legacy Windows version. Not supported by this application.", text);
         Assert.Contains(" - .NET Framework 2.0 installed version: " + Environment.Version, text);
-        Assert.Equal("", ProgramType.GetField("RutaDelScenery", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        Assert.Equal("", Field("RutaDelScenery").GetValue(null));
     }
 
     [Fact]
