@@ -37,9 +37,9 @@ namespace SceneryInstaller
 
       public static void SetFileAccess(string FileName, bool SetReadOnly, bool SetHidden)
         {
-           if (SetReadOnly == true)
+           if (SetReadOnly == true && SetHidden == false)
            { File.SetAttributes(FileName, FileAttributes.ReadOnly); }
-           else if (SetHidden == true)
+           else if (SetHidden == true && SetReadOnly == false)
            { File.SetAttributes(FileName, FileAttributes.Hidden); }
            else if (SetReadOnly == true)
            {
@@ -83,6 +83,11 @@ namespace SceneryInstaller
                 Console.WriteLine(" - Operating System: Windows 7");
                 RutaDelScenery = GetApplicationDataFolderPath() + @"\Microsoft\FSX\";
             }
+            else if (os.Platform.Equals(PlatformID.Win32NT) && ((OSversion[0].Equals(6) && OSversion[1] >= 2) || OSversion[0] >= 10)) //Windows 8 o posterior (6.2, 6.3 o 10)
+            {
+                Console.WriteLine(" - Operating System: Windows 8 or later");
+                RutaDelScenery = GetApplicationDataFolderPath() + @"\Microsoft\FSX\";
+            }
             else
             {
                 Console.WriteLine(" -Operating System: Legacy Windows version. Not supported by this application.");
@@ -111,7 +116,9 @@ namespace SceneryInstaller
                     else if (linea.StartsWith("[Area."))//Si la línea actual inicia con la etiqueta "[Area."
                     {
                         AreaTmp = ((linea.Substring(6, linea.Length - 7)).Trim()); //Almacena los caracteres que se encuentran de la posición 6 hasta la posición que quede justo antes del final del corchete de cierre
-                        if (AreaTmp.CompareTo(Area).Equals(1)) //Si el área temporal hallada es mayor al anterior, ésta se convierte en el área definitiva. De lo contrario, permanece el área establecida.
+                        Int32 AreaTmpInt32 = 0, AreaInt32 = 0;
+                        Int32.TryParse(AreaTmp, out AreaTmpInt32); Int32.TryParse(Area, out AreaInt32); //Compara los números de área, no el texto ("99" frente a "100")
+                        if (AreaTmpInt32 > AreaInt32) //Si el área temporal hallada es mayor al anterior, ésta se convierte en el área definitiva. De lo contrario, permanece el área establecida.
                         {
                             Area = AreaTmp; 
                         }
@@ -172,6 +179,7 @@ namespace SceneryInstaller
                   
             //Escribir el nuevo escenario
                   String NumeroNuevoArea = (AreaTmpInt32 + 1).ToString();
+                  String NumeroNuevoLayer = (Layer + 1).ToString();
                   
 
             //Escribe la información según la cantidad de áreas existentes
@@ -193,7 +201,10 @@ namespace SceneryInstaller
                   else//Si ya contiene un área con el mismo nombre, retorna los parámetros del documento involucrados en la instalación anterior
                   {
                          string SearchForNumber = scsa[ (scsa.IndexOf("Title=" + NombreDelEscenario.Trim())) - 1 ].ToString();//Captura la línea del área del documento (No. de área, número instalador)
-                         NumeroNuevoArea = SearchForNumber.Substring(6,3).Trim();//Separa el número del área para guardar en el ini
+                         NumeroNuevoArea = SearchForNumber.Substring(6, SearchForNumber.Trim().Length - 7).Trim();//Separa el número del área para guardar en el ini
+                         int LineaDelLayer = scsa.IndexOf("Title=" + NombreDelEscenario.Trim());
+                         while (!scsa[LineaDelLayer].ToString().StartsWith("Layer=")) { LineaDelLayer++; }//Busca la línea del layer del área
+                         NumeroNuevoLayer = scsa[LineaDelLayer].ToString().Substring(6).Trim();//Separa el layer del área para guardar en el ini
 
                             
                    }
@@ -207,8 +218,9 @@ namespace SceneryInstaller
                   if (!NoIni) //Si NoIni está desactivo
                   {
                       scf = new FileStream("SceneryInstaller.ini", System.IO.FileMode.OpenOrCreate, FileAccess.Write);
+                      scf.SetLength(0); //Vacía el ini anterior, si existía
 
-                      string encrypttext = "[Area." + NumeroNuevoArea + "]" + "|" + NombreDelEscenario.Trim() + "|" + (Layer + 1);
+                      string encrypttext = "[Area." + NumeroNuevoArea + "]" + "|" + NombreDelEscenario.Trim() + "|" + NumeroNuevoLayer;
                       scf.Write(Belvoto.EncryptString(encrypttext, "ENCRYPTION_KEY_PLACEHOLDER", true), 0, Belvoto.EncryptString(encrypttext, "ENCRYPTION_KEY_PLACEHOLDER", true).Length);
                       scf.Flush();
 
@@ -254,9 +266,9 @@ namespace SceneryInstaller
                         scf = new FileStream("SceneryInstaller.ini", System.IO.FileMode.Open, System.IO.FileAccess.Read);
                         byte[] raw_bytes = new byte[scf.Length];
                         scf.Read(raw_bytes, 0, (int)scf.Length);
+                        scf.Close();
                         string decrypted_bytes = Belvoto.DecryptString(raw_bytes, "ENCRYPTION_KEY_PLACEHOLDER", true);
                         ScenarioData = decrypted_bytes.Split('|');
-                        scf.Close();
 
                     }
                     else
@@ -281,8 +293,8 @@ namespace SceneryInstaller
                     string[] scss = scs.Split('\n');
                     sc.Close();
 
-                    //Abrir archivo para escribir
-                    scw = new StreamWriter(RutaDelScenery + "Scenery.cfg", false, System.Text.Encoding.Default);
+                    //Abrir archivo para escribir (en memoria: Scenery.cfg se reemplaza sólo cuando se ha escrito completo)
+                    scw = new StreamWriter(new MemoryStream(), System.Text.Encoding.Default);
                     scw.AutoFlush = true;
 
 
@@ -336,6 +348,8 @@ namespace SceneryInstaller
                             }//Fin del else
                    
                     }
+
+                    File.WriteAllBytes(RutaDelScenery + "Scenery.cfg", ((MemoryStream)scw.BaseStream).ToArray());
 
           //Deletes config file for SceneryInstaller
                     File.Delete(@"SceneryInstaller.ini");
