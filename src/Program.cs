@@ -194,7 +194,7 @@ namespace SceneryInstaller
                       scw.WriteLine("Local=" + DirectorioActual.Trim());
                       scw.WriteLine("Active=TRUE");
                       scw.WriteLine("Required=FALSE");
-                      scw.WriteLine("Layer=" + (Layer + 1));
+                      scw.WriteLine("Layer=" + NumeroNuevoLayer);
 
                       scw.Close();
                   }
