@@ -221,7 +221,7 @@ namespace SceneryInstaller
                       scf.SetLength(0); //Vacía el ini anterior, si existía
 
                       string encrypttext = "[Area." + NumeroNuevoArea + "]" + "|" + NombreDelEscenario.Trim() + "|" + NumeroNuevoLayer;
-                      scf.Write(Belvoto.EncryptString(encrypttext, "ENCRYPTION_KEY_PLACEHOLDER", true), 0, Belvoto.EncryptString(encrypttext, "ENCRYPTION_KEY_PLACEHOLDER", true).Length);
+                      scf.Write(Encryption.EncryptString(encrypttext, "ENCRYPTION_KEY_PLACEHOLDER", true), 0, Encryption.EncryptString(encrypttext, "ENCRYPTION_KEY_PLACEHOLDER", true).Length);
                       scf.Flush();
 
                       scf.Close();
@@ -267,7 +267,7 @@ namespace SceneryInstaller
                         byte[] raw_bytes = new byte[scf.Length];
                         scf.Read(raw_bytes, 0, (int)scf.Length);
                         scf.Close();
-                        string decrypted_bytes = Belvoto.DecryptString(raw_bytes, "ENCRYPTION_KEY_PLACEHOLDER", true);
+                        string decrypted_bytes = Encryption.DecryptString(raw_bytes, "ENCRYPTION_KEY_PLACEHOLDER", true);
                         ScenarioData = decrypted_bytes.Split('|');
 
                     }
@@ -485,7 +485,7 @@ namespace SceneryInstaller
 
 
 
-    class Belvoto //Classs para encriptar y desencriptar texto
+    class Encryption //Class para encriptar y desencriptar texto
 
     {
          /// <summary>
@@ -547,6 +547,6 @@ namespace SceneryInstaller
                      return System.Text.UTF8Encoding.UTF8.GetString(toReturn);
           }
          
-     }//Fin de class Belvoto
+     }//Fin de class Encryption
 
 }

@@ -9,7 +9,7 @@ using Xunit;
 public class ProgramTests : IDisposable
 {
     static readonly Type ProgramType = Type.GetType("SceneryInstaller.Program, SceneryInstaller", true);
-    static readonly Type BelvotoType = Type.GetType("SceneryInstaller.Belvoto, SceneryInstaller", true);
+    static readonly Type EncryptionType = Type.GetType("SceneryInstaller.Encryption, SceneryInstaller", true);
     static readonly string NL = Environment.NewLine;
 
     // The highest area and layer (100) stand in neither the first nor the last block.
@@ -72,7 +72,7 @@ public class ProgramTests : IDisposable
     static string ReadIni(string folder)
     {
         byte[] raw = File.ReadAllBytes(Path.Combine(folder, "SceneryInstaller.ini"));
-        return (string)BelvotoType.GetMethod("DecryptString").Invoke(null, new object[] { raw, "ENCRYPTION_KEY_PLACEHOLDER", true });
+        return (string)EncryptionType.GetMethod("DecryptString").Invoke(null, new object[] { raw, "ENCRYPTION_KEY_PLACEHOLDER", true });
     }
 
     [Fact]
