@@ -147,7 +147,7 @@ namespace SceneryInstaller
 
         //Obtener directorio actual
 
-        string DirectorioActual = Directory.GetCurrentDirectory().ToString().Trim();
+        string DirectorioActual = Directory.GetCurrentDirectory().Trim();
 
             if (InstalarDesinstalar.Equals("install"))
             {
@@ -183,7 +183,7 @@ namespace SceneryInstaller
                   
 
             //Escribe la información según la cantidad de áreas existentes
-                  if (  !(scsa.Contains("Title="+ NombreDelEscenario.Trim().ToString()))  ) //Si no contiene el nombre del área, escribe directamente al final del documento.
+                  if (  !(scsa.Contains("Title="+ NombreDelEscenario.Trim()))  ) //Si no contiene el nombre del área, escribe directamente al final del documento.
                   {
                       scw = new StreamWriter(RutaDelScenery + "Scenery.cfg", true, System.Text.Encoding.Default);
                       scw.AutoFlush = true;
@@ -282,7 +282,7 @@ namespace SceneryInstaller
 
                     Console.WriteLine(@"Making a backup file of ""Scenery.cfg"" before uninstalling..." + '\n');
 
-                    File.Copy(RutaDelScenery + "Scenery.cfg", RutaDelScenery + "Scenery_CFG_before_uninstalling_" + ScenarioData[1].ToString().Trim() + ".cfg", true);
+                    File.Copy(RutaDelScenery + "Scenery.cfg", RutaDelScenery + "Scenery_CFG_before_uninstalling_" + ScenarioData[1].Trim() + ".cfg", true);
 
                     Console.WriteLine(@"Backup file of ""Scenery.cfg"" created successfully." + '\n');
 
@@ -306,7 +306,7 @@ namespace SceneryInstaller
                 //Escribir Scenery.cfg después de desinstalar
                     for (int i = 0; i < scss.Length; i++)
                     {
-                        if ( (scss[i].Trim().Equals(ScenarioData[0].ToString().Trim())) && !WillDelete ) { i += 6; WillDelete = true; } //Si encuentra la posición en Scenery.cfg  del área a borrar, entonces activa la variable de borrado.
+                        if ( (scss[i].Trim().Equals(ScenarioData[0].Trim())) && !WillDelete ) { i += 6; WillDelete = true; } //Si encuentra la posición en Scenery.cfg  del área a borrar, entonces activa la variable de borrado.
 
 
                             if (scss[i].Trim().Equals("") && !WasLastEmpty) //Si la línea actual está vacía y la línea anterior no lo estaba
@@ -319,7 +319,7 @@ namespace SceneryInstaller
                                 if (scss[i].StartsWith("[Area.") && WillDelete != false)//Si la línea se trata de un número del área, y la variable de borrado está habilitada, disminuye en uno el número de área de las demás que se encuentran después del área a eliminar
                                 { 
                                   temporalnum = int.Parse(scss[i].Substring(6, scss[i].Trim().Length - 7));
-                                  scss[i] = "[Area." + (temporalnum - 1).ToString() + "]".Trim();
+                                  scss[i] = "[Area." + (temporalnum - 1).ToString() + "]";
                                   scw.WriteLine(scss[i].Trim());
                                   WasLastEmpty = false;
                                 }
