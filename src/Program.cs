@@ -65,25 +65,22 @@ namespace SceneryInstaller
             OperatingSystem os = Environment.OSVersion;
             Version vs = os.Version;
 
-            int[] OSversion;
-            OSversion = new int[] {vs.Major, vs.Minor}; //Array to convert Windows OS number into integer
-
-            if (OSversion[0].Equals(5) && OSversion[1] >= 1)
+            if (vs.Major.Equals(5) && vs.Minor >= 1)
             {
                 Console.WriteLine(" - Operating System: Windows XP");
                 RutaDelScenery = GetApplicationDataFolderPath()+@"\Microsoft\FSX\";
             }
-            else if (OSversion[0].Equals(6) && OSversion[1].Equals(0))
+            else if (vs.Major.Equals(6) && vs.Minor.Equals(0))
             {
                 Console.WriteLine(" - Operating System: Windows Vista");
                 RutaDelScenery = GetApplicationDataFolderPath() + @"\Microsoft\FSX\";
             }
-            else if (OSversion[0].Equals(6) && OSversion[1].Equals(1))
+            else if (vs.Major.Equals(6) && vs.Minor.Equals(1))
             {
                 Console.WriteLine(" - Operating System: Windows 7");
                 RutaDelScenery = GetApplicationDataFolderPath() + @"\Microsoft\FSX\";
             }
-            else if (os.Platform.Equals(PlatformID.Win32NT) && ((OSversion[0].Equals(6) && OSversion[1] >= 2) || OSversion[0] >= 10)) //Windows 8 o posterior (6.2, 6.3 o 10)
+            else if (os.Platform.Equals(PlatformID.Win32NT) && ((vs.Major.Equals(6) && vs.Minor >= 2) || vs.Major >= 10)) //Windows 8 o posterior (6.2, 6.3 o 10)
             {
                 Console.WriteLine(" - Operating System: Windows 8 or later");
                 RutaDelScenery = GetApplicationDataFolderPath() + @"\Microsoft\FSX\";
@@ -450,18 +447,13 @@ namespace SceneryInstaller
             LogoInfo();
         
 
-            int argslength;
-            argslength = args.Length;
-
-            if (argslength.Equals(3) && ((args[0].Trim().ToLower()).Equals("install")) && (args[2].Trim().ToLower()).Equals("noini")) //Instalar con opción noini
+            if (args.Length.Equals(3) && ((args[0].Trim().ToLower()).Equals("install")) && (args[2].Trim().ToLower()).Equals("noini")) //Instalar con opción noini
             {
                 EditarEscenario(args[0].Trim().ToLower(), args[1].Trim(), true); //Crea el escenario
             }
             else
             {
-                int argslength2;
-                argslength2 = args.Length;
-                if (argslength2.Equals(2) && args[0].Trim().ToLowerInvariant().Equals("install")) 
+                if (args.Length.Equals(2) && args[0].Trim().ToLowerInvariant().Equals("install")) 
                 { EditarEscenario(args[0].Trim().ToLower(), args[1].Trim(), false); }//Instalar con parámetros mínimos
 
                 else if ((args.Length.Equals(1)) && (args[0].Trim().ToLower().Equals("uninstall")))
