@@ -264,8 +264,7 @@ namespace SceneryInstaller
                         byte[] raw_bytes = new byte[scf.Length];
                         scf.Read(raw_bytes, 0, (int)scf.Length);
                         scf.Close();
-                        string decrypted_bytes = Encryption.DecryptString(raw_bytes, "ENCRYPTION_KEY_PLACEHOLDER", true);
-                        ScenarioData = decrypted_bytes.Split('|');
+                        ScenarioData = Encryption.DecryptString(raw_bytes, "ENCRYPTION_KEY_PLACEHOLDER", true).Split('|');
 
                     }
                     else
