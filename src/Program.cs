@@ -197,9 +197,10 @@ namespace SceneryInstaller
                   }
                   else//Si ya contiene un área con el mismo nombre, retorna los parámetros del documento involucrados en la instalación anterior
                   {
-                         string SearchForNumber = scsa[ (scsa.IndexOf("Title=" + NombreDelEscenario.Trim())) - 1 ].ToString();//Captura la línea del área del documento (No. de área, número instalador)
+                         int LineaDelTitulo = scsa.IndexOf("Title=" + NombreDelEscenario.Trim());
+                         string SearchForNumber = scsa[ LineaDelTitulo - 1 ].ToString();//Captura la línea del área del documento (No. de área, número instalador)
                          NumeroNuevoArea = SearchForNumber.Substring(6, SearchForNumber.Trim().Length - 7).Trim();//Separa el número del área para guardar en el ini
-                         int LineaDelLayer = scsa.IndexOf("Title=" + NombreDelEscenario.Trim());
+                         int LineaDelLayer = LineaDelTitulo;
                          while (!scsa[LineaDelLayer].ToString().StartsWith("Layer=")) { LineaDelLayer++; }//Busca la línea del layer del área
                          NumeroNuevoLayer = scsa[LineaDelLayer].ToString().Substring(6).Trim();//Separa el layer del área para guardar en el ini
 
